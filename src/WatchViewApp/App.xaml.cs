@@ -24,6 +24,8 @@ namespace WatchViewApp
         private const int NET_FW_4_6_0 = 393295;
         protected override void OnStartup(StartupEventArgs e)
         {
+            Costura.AssemblyLoader.Attach();
+
             // we need to validate .NET version
             int version = GetDotNetVersion();
             // Shutdown does not return early, so the rest of startup still runs before the

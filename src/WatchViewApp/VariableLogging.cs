@@ -83,14 +83,14 @@ namespace WatchViewApp
         public void CloseAndFinalize()
         {
             m_bAppend = false; // for next filename
+            // Enabled is cleared whether a stream was open or not.
+            Enabled = false;
             if (m_logStream == null)
             {
                 return;
             }
             m_logStream.Close();
             m_logStream = null;
-            // Enabled is cleared only when a stream was open.
-            Enabled = false;
         }
         public void Add(ObservableCollection<VariableModel> watches)
         {

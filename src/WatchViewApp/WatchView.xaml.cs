@@ -19,6 +19,7 @@ using WtcpCommunicationLib;
 using WtcpCommunicationLib.Com;
 using WtcpCommunicationLib.Arguments;
 using System.Collections.Specialized;
+using Controls = WatchView.Controls;
 
 
 namespace WatchViewApp
@@ -283,7 +284,7 @@ namespace WatchViewApp
             Dispatcher.InvokeAsync(() => OnConnectionStatusChanged(e.IsConnected));
         }
 
-        private void OnConnectionStatusChanged(bool isConnected)
+        private async void OnConnectionStatusChanged(bool isConnected)
         {
             if (isConnected)
             {
@@ -300,10 +301,9 @@ namespace WatchViewApp
                 string oldProjectFilename = Path.GetTempPath() + Guid.NewGuid() + ".xml";
                 Save(oldProjectFilename);
                 m_variable_tree.RefreshVariableList();
-                // Load is async void and is not awaited. The temp file is deleted while the load
-                // may still be running, and m_strCurrentFileName is restored before Load sets it
-                // to the temp name again.
-                Load(oldProjectFilename, true);
+                // Load is awaited, so the temp file is deleted only after it has been read, and
+                // m_strCurrentFileName is restored after Load has set it to the temp name.
+                await Load(oldProjectFilename, true);
                 File.Delete(oldProjectFilename);
                 m_strCurrentFileName = temp_filename;
 
@@ -655,7 +655,7 @@ namespace WatchViewApp
         /// Loads a project and replaces all watch models. graph series are cleared first, even if
         /// the file then turns out to have no models.
         /// </summary>
-        private async void Load(string filename, bool load_graph_settings = true)
+        private async Task Load(string filename, bool load_graph_settings = true)
         {
             m_graph1.GraphControl.RemoveAllGraphSeries();
 

@@ -54,7 +54,7 @@ namespace WatchViewApp
          if (key == null)
             return;
 
-         key.DeleteValue("DefaultProjectPath");
+         key.DeleteValue("DefaultProjectPath", false);
       }
       public static void RemoveTemplatePath()
       {
@@ -63,7 +63,7 @@ namespace WatchViewApp
          if (key == null)
             return;
 
-         key.DeleteValue("DefaultTemplatePath");
+         key.DeleteValue("DefaultTemplatePath", false);
       }
 
       public static List<string> GetRecentProjectsListFromRegistry()
