@@ -116,7 +116,11 @@ namespace SignalServer
         {
             lock (m_lock)
             {
-                m_events.Where(e => e.Kind == kind).ToList().ForEach(e => e.Active = false);
+                foreach (Event e in m_events)
+                {
+                    if (e.Kind == kind)
+                        e.Active = false;
+                }
             }
         }
 

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -113,14 +114,7 @@ namespace WtcpCommunicationLib.Com
                         return null;
                     try
                     {
-                        var line = new StringBuilder();
-                        foreach (string field in fields)
-                        {
-                            if (line.Length > 0)
-                                line.Append('\t');
-                            line.Append((field ?? "").Replace('\t', ' ').Replace('\r', ' ').Replace('\n', ' '));
-                        }
-                        m_writer.WriteLine(line.ToString());
+                        m_writer.WriteLine(string.Join("\t", fields.Select(f => (f ?? "").Replace('\t', ' ').Replace('\r', ' ').Replace('\n', ' '))));
                         m_writer.Flush();
 
                         var lines = new List<string>();
