@@ -120,21 +120,22 @@ namespace WtcpWpfLibrary
                 m_port.Text = port;
         }
 
-        private void OnConnectionPicked(object sender, SelectionChangedEventArgs e)
+        // Raised by the address box's text, whether typed or picked from the recent list.
+        private void OnAddressChanged(object sender, TextChangedEventArgs e)
         {
-            if (e.AddedItems.Count > 0 && e.AddedItems[0] is string connection)
-                ShowPort(connection);
+            if (e.OriginalSource is TextBox address)
+                ShowPort(address.Text);
         }
 
         private void OnOk(object sender, RoutedEventArgs e)
         {
-            string address = SplitConnection(m_address.Text ?? string.Empty, out string port_text);
+            string address = SplitConnection(m_address.Text ?? string.Empty, out _);
             if (address.Length == 0 || Uri.CheckHostName(address) == UriHostNameType.Unknown)
             {
                 MessageBox.Show(this, "Please enter a valid address.", Title, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
-            if (!ushort.TryParse(port_text ?? m_port.Text.Trim(), out ushort port))
+            if (!ushort.TryParse(m_port.Text.Trim(), out ushort port))
             {
                 MessageBox.Show(this, "Please enter a port from 0 to 65535.", Title, MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
