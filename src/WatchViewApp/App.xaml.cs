@@ -28,12 +28,11 @@ namespace WatchViewApp
 
             // we need to validate .NET version
             int version = GetDotNetVersion();
-            // Shutdown does not return early, so the rest of startup still runs before the
-            // application exits.
             if (version < NET_FW_4_7_2)
             {
                 MessageBox.Show("This application requires .Net Framework 4.7.2", "Invalid .Net Version", MessageBoxButton.OK, MessageBoxImage.Error);
                 Current.Shutdown();
+                return;
             }
             // we override the current culture to en-US so that
             // data can be correctly parsed in all host operating systems

@@ -13,17 +13,13 @@ namespace WatchViewApp
     {
         public VariableLogging() { }
 
-        ~VariableLogging()
-        {
-            CloseAndFinalize();
-        }
-
         /// <summary>
-        /// Starting a log always overwrites the file on first write, since append is turned off
-        /// here.
+        /// Starting a log closes a log still open and always overwrites the file on first write,
+        /// since append is turned off here.
         /// </summary>
         public void Start(string filename)
         {
+            Close();
             LogFile = filename;
             m_bAppend = false;
             Enabled = true;
@@ -134,6 +130,9 @@ namespace WatchViewApp
                 }
             }
             m_logStream.WriteLine(sb.ToString());
+            // Each row reaches the file at once, so none is left in the writer when the program
+            // ends with the log still open.
+            m_logStream.Flush();
         }
 
         public bool Enabled

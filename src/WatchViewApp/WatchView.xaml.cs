@@ -119,9 +119,9 @@ namespace WatchViewApp
             m_graph1.GraphControl.HandleDroppedObject = OnObjectDroppedOnGraph;
 
             // The connection dialog runs before InitializeComponent. If the user cancels, Close()
-            // is called on a window that is not yet shown, and construction still goes on to build
-            // the rest of the window.
-            Connect();
+            // is called on a window that is not yet shown, and the rest of the window is not built.
+            if (!Connect())
+                return;
 
             m_refreshRates.Add(new RefreshRate("100 ms", 100));
             m_refreshRates.Add(new RefreshRate("50 ms", 50));
@@ -399,11 +399,9 @@ namespace WatchViewApp
                         await Task.WhenAll(tasks);
                         m_logging.Add(variable_models);
                     }
-                    catch (AggregateException aggregatedEx)
+                    catch (Exception)
                     {
-                        // Workaround for TaskCanceledException
-                        aggregatedEx.Handle(ex => true);
-                        aggregatedEx.Flatten().Handle(ex => true);
+                        // A cancelled or failed read skips this round; polling goes on.
                     }
                 }
 
@@ -720,11 +718,13 @@ namespace WatchViewApp
             await Dispatcher.InvokeAsync(() =>
             {
                 // Models from the file are merged by position into the existing watch windows, and
-                // names already present are skipped. The file must not hold more models than
-                // Variables, or indexing goes out of range.
+                // names already present are skipped. A model beyond the open windows is added as a
+                // new window.
                 int index = 0;
                 foreach (VariableModel vmTemp in models)
                 {
+                    if (index == Variables.Count)
+                        Variables.Add(vmTemp);
                     VariableModel vM = Variables[index++];
                     foreach (VariableViewWrapper variable in vmTemp.Variables)
                     {

@@ -33,10 +33,14 @@ namespace WatchView.Tests
                 }
                 logging.Close();
                 logging.Add(watches);
+                string other_filename = Path.GetTempFileName();
+                logging.Start(other_filename);
+                logging.Add(watches);
                 logging.Close();
 
                 string[] lines = File.ReadAllLines(filename);
                 Assert.Equal(7, lines.Length);
+                Assert.Equal(3, File.ReadAllLines(other_filename).Length);
                 Assert.Equal("Time[s]\tCounter\tIO.Inputs\t", lines[1]);
                 Assert.Equal(lines[1], lines[5]);
                 string[] row = lines[2].Split('\t');
@@ -48,6 +52,7 @@ namespace WatchView.Tests
                 logging.CloseAndFinalize();
                 Assert.Equal(3, File.ReadAllLines(filename).Length);
                 File.Delete(filename);
+                File.Delete(other_filename);
             }
         }
 
