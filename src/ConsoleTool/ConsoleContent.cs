@@ -125,8 +125,6 @@ namespace ConsoleTool
 
         private void RaiseCommandEntered(string command)
         {
-            if (this == null) return;
-
             EventHandler<CommandEventArgs> handler = CommandEntered;
 
             // Raise the event if there are any subscribers

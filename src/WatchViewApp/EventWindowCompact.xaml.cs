@@ -40,7 +40,7 @@ namespace WatchViewApp
                 if (CommHelper.IsConnected)
                 {
                     ushort? status = await EventsHelper.GetGlobalEventFlagsAsync(CommHelper.Comm);
-                    if (status.HasValue && status.HasValue)
+                    if (status.HasValue)
                     {
                         // Flag properties are bound to the UI, so updates are marshalled onto the
                         // dispatcher thread.

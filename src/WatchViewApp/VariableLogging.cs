@@ -34,7 +34,7 @@ namespace WatchViewApp
             m_logStartTime = System.Environment.TickCount;
 
             //--- Write a file header with the current date/time.
-            m_logStream.WriteLine(string.Format(System.DateTime.Now.ToString()));
+            m_logStream.WriteLine(System.DateTime.Now.ToString());
 
             //--- We now iterate over the variables in the watch list and write the headers
             System.Text.StringBuilder sb = new System.Text.StringBuilder();

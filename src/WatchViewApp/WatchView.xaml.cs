@@ -157,7 +157,7 @@ namespace WatchViewApp
             // rebuild the snapshot on the UI thread before the next pass.
             Variables.CollectionChanged += (s, e) => OnVariablesCollectionChanged(s, e);
 
-            m_wfhost1.Child = m_graph1.GraphControl as Graph;
+            m_wfhost1.Child = m_graph1.GraphControl;
             m_graph1.GraphControl.Moveable = false;
 
             // This runs alongside the XAML Loaded handler. The parameterless overload creates the
@@ -963,7 +963,7 @@ namespace WatchViewApp
             foreach (Window window in Application.Current.Windows)
             {
                 // Only open datalogger windows are refreshed after a reconnect.
-                if (window as DataloggerWindow is DataloggerWindow datalogger_window)
+                if (window is DataloggerWindow datalogger_window)
                 {
                     await datalogger_window.RefreshDatalogger();
                 }
