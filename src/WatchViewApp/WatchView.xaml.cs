@@ -246,8 +246,8 @@ namespace WatchViewApp
         {
             PassswordHelper passwordHelper = new PassswordHelper();
 
-            if (passwordHelper.LoadPasswords() && passwordHelper.Passwords.TryGetValue("developer", out string passwrod))
-                return passwrod;
+            if (passwordHelper.LoadPasswords() && passwordHelper.Passwords.TryGetValue("developer", out string password))
+                return password;
 
             return null;
         }
@@ -583,7 +583,7 @@ namespace WatchViewApp
             }
         }
 
-        private void OpenNoGraphSettinsgCommand_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
+        private void OpenNoGraphSettingsCommand_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
             var openDlg = new OpenFileDialog()
             {
